@@ -1,0 +1,17 @@
+namespace Kernel.Data
+{
+  public class BinaryData
+  {
+    private byte[] fData;
+
+    public BinaryData(byte[] aData)
+    {
+      fData = aData;
+    }
+
+    public byte[] GetArray()
+    {
+      return fData;
+    }
+  }
+}
