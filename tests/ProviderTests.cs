@@ -10,7 +10,7 @@ using Attribute = Kernel.Description.Attribute;
 namespace Tests
 {
   //Access.Provider as the example joins it, on a new file with the project's DB_Info schema
-  public class ProviderTests
+  public class ProviderTests : IDisposable
   {
     private DataModel fModel = new DataModel();
     private Entity fItem;
@@ -33,6 +33,12 @@ namespace Tests
       fProvider.Connected = true;
       Execute(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "DataProvider", "DB_Info.sql")));
       Execute("CREATE TABLE Item (ID LONG PRIMARY KEY, Name TEXT(255), Note TEXT(255), Age LONG, Height DOUBLE, Active BIT, Born DATETIME, Duration LONG, Photo LONGBINARY, Ref LONG, F1 LONG, F2 LONG, Kind LONG)");
+    }
+
+    public void Dispose()
+    {
+      fProvider.Connected = false;
+      File.Delete(fFile);
     }
 
     //Jet SQL on the file, as an Access user runs it
