@@ -101,6 +101,13 @@ namespace Tests
       for (int i = 0; i < 7; i++)
         Assert.Equal(vObject.GetSourceValue(i, true), vRead.GetSourceValue(i, true));
       Assert.Equal(new byte[] { 1, 2, 3 }, (vRead.GetSourceValue(7, true) as BinaryData).GetArray());
+
+      //Optional TimeSpan and binary attributes without a value
+      DMObject vEmpty = new DMObject(fItem, null);
+      vEmpty.SetValue(0, "Empty");
+      fProvider.SaveData(vEmpty);
+      Assert.Null(Load(vEmpty.ID).GetSourceValue(6, true));
+      Assert.Null(Load(vEmpty.ID).GetSourceValue(7, true));
     }
 
     [Fact]

@@ -171,6 +171,8 @@ namespace Access
     {
       OleDbParameter P = (fCommand as OleDbCommand).Parameters.Add("@" + aCode, OleDbType.VarBinary, aSize);
       P.Value = aValue;
+      if (P.Value == null)
+        P.Value = System.DBNull.Value;
       P.IsNullable = aNullable;
     }
 
@@ -200,12 +202,14 @@ namespace Access
         default:
           if (aAttribute.ValueType.Equals(typeof(System.TimeSpan)))
           {
-            AddParameter(aAttribute.Code, OleDbType.Integer, !aAttribute.Mandatoty, ((TimeSpan)aObject.GetSourceValue(aAttribute.Index, true)).TotalSeconds);
+            TimeSpan? vTime = (TimeSpan?)aObject.GetSourceValue(aAttribute.Index, true);
+            AddParameter(aAttribute.Code, OleDbType.Integer, !aAttribute.Mandatoty, vTime.HasValue ? (object)vTime.Value.TotalSeconds : null);
           }
           else if (aAttribute.ValueType.Equals(typeof(BinaryData)) || aAttribute.ValueType.IsSubclassOf(typeof(BinaryData)))
           {
-            byte[] a = (aObject.GetSourceValue(aAttribute.Index, true) as BinaryData).GetArray();
-            AddParameter(aAttribute.Code, !aAttribute.Mandatoty, a.Length, ref a);
+            BinaryData vData = aObject.GetSourceValue(aAttribute.Index, true) as BinaryData;
+            byte[] a = vData == null ? null : vData.GetArray();
+            AddParameter(aAttribute.Code, !aAttribute.Mandatoty, a == null ? 0 : a.Length, ref a);
 
           }
           else
@@ -377,6 +381,7 @@ namespace Access
             return GetNextID(aObject);
           }
         };
+        throw;
       }
 
 
