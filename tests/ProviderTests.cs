@@ -106,8 +106,9 @@ namespace Tests
       DMObject vEmpty = new DMObject(fItem, null);
       vEmpty.SetValue(0, "Empty");
       fProvider.SaveData(vEmpty);
-      Assert.Null(Load(vEmpty.ID).GetSourceValue(6, true));
-      Assert.Null(Load(vEmpty.ID).GetSourceValue(7, true));
+      vRead = Load(vEmpty.ID);
+      Assert.Null(vRead.GetSourceValue(6, true));
+      Assert.Null(vRead.GetSourceValue(7, true));
     }
 
     [Fact]
