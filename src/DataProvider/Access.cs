@@ -92,10 +92,8 @@ namespace Access
     {
       if (fReader.IsDBNull(aIndex)) return null;
 
-      TypeCode tc = Type.GetTypeCode(aType);
-
       #region storeages with 
-      switch (tc)
+      switch (Type.GetTypeCode(aType))
       //storeages who can get few values: Bool, int, long, double, string
       {
         case TypeCode.Byte:
